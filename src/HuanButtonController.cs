@@ -15,12 +15,17 @@ namespace meldario
         public GameController controller;
 
         /// <summary>
+        /// The PlayerPrefs key of this kind of button: "huan" for skins.
+        /// </summary>
+        protected virtual string key => "huan";
+
+        /// <summary>
         /// There are three states. The button is current when "huan" equals rodeId, so rodeId 0 is
         /// current by default. It is owned when "huan"+rodeId is non-zero. Otherwise it is locked.
         /// </summary>
         private void OnEnable()
         {
-            int value = PlayerPrefs.GetInt("huan",0);
+            int value = PlayerPrefs.GetInt(key,0);
             if (rodeId == value)
             {
                 button.gameObject.SetActive(true);
@@ -29,7 +34,7 @@ namespace meldario
             }
             else
             {
-                if (PlayerPrefs.GetInt("huan" + rodeId, 0)==0)
+                if (PlayerPrefs.GetInt(key + rodeId, 0)==0)
                 {
                     button.gameObject.SetActive(false);
                     nowSelect.SetActive(false);
@@ -50,7 +55,7 @@ namespace meldario
         /// </summary>
         public void SelectGuanZi()
         {
-            PlayerPrefs.SetInt("huan", rodeId);
+            PlayerPrefs.SetInt(key, rodeId);
             controller.ResetData();
             var count = transform.parent.childCount;
             for (int i = 0; i < count; i++)

@@ -7,7 +7,8 @@ namespace meldario
 {
     public class NetworkController : MonoBehaviour
     {
-        const string url = "http://203.0.113.10:7770/casualgame";
+        /// <summary>The game's server; the host points it at the machine that serves it.</summary>
+        public string url = "http://203.0.113.10:7770/casualgame";
         const string packageName = "com.Ellato.two";
         const string channel = "chuanshanjia";
 
