@@ -898,7 +898,9 @@ namespace meldario {
                 }
             }
 
-            if (g) {
+            // A placement checks every link it touches, so the win is counted only while the
+            // complete panel is not yet showing.
+            if (g && !completeController.gameObject.activeSelf) {
                 // The level index moves forward and wraps to 0 after the last level. Analytics get
                 // the finished index first and then the new one.
                 int _levelIndex = PlayerPrefs.GetInt("levelIndex", 0) + 1;

@@ -96,6 +96,10 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The components of that type on active objects, oldest first.</summary>
+        public static Component[] FindObjectsOfType(Type type) =>
+            Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).Where(type.IsInstanceOfType).ToArray();
+
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) => Engine.destroyQueue.Add((GameObject)obj);
     }
@@ -176,16 +180,21 @@ namespace UnityEngine
         public Transform parent
         {
             get => parentTransform;
-            set
+            set => SetParent(value, true);
+        }
+
+        public void SetParent(Transform value, bool worldPositionStays)
+        {
+            var (p, r, s) = (position, rotation, lossyScale);
+            Attach(value);
+            if (worldPositionStays)
             {
-                var (p, r, s) = (position, rotation, lossyScale);
-                Attach(value);
                 position = p;
                 rotation = r;
                 var ps = value is null ? Vector3.one : value.lossyScale;
                 localScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
-                Engine.Refresh(gameObject);
             }
+            Engine.Refresh(gameObject);
         }
 
         internal void Attach(Transform newParent)
@@ -330,7 +339,7 @@ namespace UnityEngine
                 Call(b, "Start");
             }
             foreach (var c in coroutines.Where(c => c.waitingFor is WaitForFixedUpdate && c.readyFrame <= Time.frameCount).ToList()) Resume(c);
-            foreach (var b in Live().ToList()) Call(b, "Update");
+            foreach (var b in Live().Where(b => b.started).ToList()) Call(b, "Update");
             foreach (var c in coroutines.Where(c => !(c.waitingFor is WaitForFixedUpdate) && c.readyFrame <= Time.frameCount && c.readyTime <= Time.time + 1e-4f).ToList()) Resume(c);
             foreach (var go in destroyQueue.ToList())
             {
