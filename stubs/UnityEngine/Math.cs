@@ -13,7 +13,7 @@ namespace UnityEngine
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:0.##}, {y:0.##})";
+        public override string ToString() => $"({Vector3.Format(x)}, {Vector3.Format(y)})";
     }
 
     public struct Vector3
@@ -45,7 +45,8 @@ namespace UnityEngine
             float d = from.magnitude * to.magnitude;
             return d < 1e-15f ? 0 : MathF.Acos(Math.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
         }
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
+        internal static string Format(float v) => MathF.Round(v, 2) == 0 ? "0" : v.ToString("0.##");
+        public override string ToString() => $"({Format(x)}, {Format(y)}, {Format(z)})";
     }
 
     public struct Quaternion

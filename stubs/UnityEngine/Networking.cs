@@ -48,6 +48,7 @@ namespace UnityEngine.Networking
             try
             {
                 var request = new HttpRequestMessage(new HttpMethod(method), url);
+                request.Headers.ConnectionClose = true;
                 if (uploadHandler != null) request.Content = new ByteArrayContent(uploadHandler.data);
                 using var response = client.Send(request);
                 responseCode = (long)response.StatusCode;
