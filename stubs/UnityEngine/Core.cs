@@ -232,7 +232,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n);
-        public int GetSiblingIndex() => parentTransform.children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {

@@ -146,7 +146,6 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random random = new System.Random();
-        public static void InitState(int seed) => random = new System.Random(seed);
         /// <summary>Both ends included.</summary>
         public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
         /// <summary>max excluded.</summary>

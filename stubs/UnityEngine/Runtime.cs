@@ -61,7 +61,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5;
         public int pixelWidth = 1080, pixelHeight = 1920;
 
