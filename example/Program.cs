@@ -150,7 +150,7 @@ namespace Example
         public string Show()
         {
             var o = new StringWriter();
-            o.WriteLine($"view: {(scene.gameManager.GameButton.localPosition.y > 0 ? "game" : "watch")}, camera looking {scene.camera.transform.rotation * Vector3.forward}");
+            o.WriteLine($"view: {(scene.gameManager.GameButton.localPosition.y > 0 ? "game" : "watch")}, camera looking {scene.camera.transform.rotation * Vector3.forward}, game panel at {scene.gameManager.GameUi.localPosition}, illustrations panel at {scene.gameManager.tujianUI.localPosition}");
             o.WriteLine($"level: {scene.levelText.text} gold: {scene.goldText.text} price: {scene.priceText.text}");
             foreach (var p in Points)
             {
