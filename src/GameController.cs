@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -466,7 +467,7 @@ namespace meldario {
             LevelJson levelJson = data[PlayerPrefs.GetInt("levelIndex", 0)];
             int width = int.Parse(levelJson.xCount);
             int length = int.Parse(levelJson.yCount);
-            float scaleSize = float.Parse(levelJson.scale);
+            float scaleSize = float.Parse(levelJson.scale, CultureInfo.InvariantCulture);
             int flgInt = PlayerPrefs.GetInt("guanzi", 0);
             foreach (var item in backGroundMask) {
                 item.SetActive(false);
@@ -489,7 +490,7 @@ namespace meldario {
             var points = levelJson.pointDatas;
             foreach (var item in points) {
                 var posStrings = item.pos.Split(',');
-                Vector3 pos = new Vector3(float.Parse(posStrings[0]), 0, float.Parse(posStrings[1]));
+                Vector3 pos = new Vector3(float.Parse(posStrings[0], CultureInfo.InvariantCulture), 0, float.Parse(posStrings[1], CultureInfo.InvariantCulture));
                 var flg = Instantiate(pointPrefab, flgTran).GetComponent<Transform>();
                 flg.localPosition = pos;
                 flg.localScale = new Vector3(scaleSize, scaleSize, scaleSize);

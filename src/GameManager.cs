@@ -36,8 +36,8 @@ namespace meldario
             goldText.text= PlayerPrefs.GetInt("gold", 0).ToString();
             // The two transitions slide panels between these resting positions, so they must be
             // captured before either transition runs.
-            inLocalPos = tujianUI.localPosition;
-            outLocalPos = GameUi.localPosition;
+            inLocalPos = GameUi.localPosition;
+            outLocalPos = tujianUI.localPosition;
         }
 
         // Update is called once per frame
@@ -184,9 +184,9 @@ namespace meldario
 
             Debug.Log(gold);
 
-            // The balance must be strictly above the price. An equal balance returns without
-            // charging.
-            if (PlayerPrefs.GetInt("gold", 0) <= gold)
+            // The balance must be strictly above the price, and a pack must be left to win. Else it
+            // returns without charging.
+            if (value.Count == 0 || PlayerPrefs.GetInt("gold", 0) <= gold)
             {
                 return;
             }

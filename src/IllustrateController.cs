@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace meldario
@@ -29,9 +30,9 @@ namespace meldario
                 // pos and scale are comma-separated floats with at least three parts. Point
                 // entries need at least two parts.
                 string[] mstr = item.pos.Split(',');
-                Vector3 pos = new Vector3(float.Parse(mstr[0]), float.Parse(mstr[1]), float.Parse(mstr[2]));
+                Vector3 pos = new Vector3(float.Parse(mstr[0], CultureInfo.InvariantCulture), float.Parse(mstr[1], CultureInfo.InvariantCulture), float.Parse(mstr[2], CultureInfo.InvariantCulture));
                 mstr = item.scale.Split(',');
-                Vector3 scale = new Vector3(float.Parse(mstr[0]), float.Parse(mstr[1]), float.Parse(mstr[2]));
+                Vector3 scale = new Vector3(float.Parse(mstr[0], CultureInfo.InvariantCulture), float.Parse(mstr[1], CultureInfo.InvariantCulture), float.Parse(mstr[2], CultureInfo.InvariantCulture));
 
                 Transform parent = new GameObject().GetComponent<Transform>();
                 parent.gameObject.AddComponent<LookAtCamera>();
@@ -41,9 +42,9 @@ namespace meldario
                 foreach (var item2 in item.pointDatas)
                 {
                     string[] mstr2 = item2.pos.Split(',');
-                    Vector3 pos2 = new Vector3(float.Parse(mstr2[0]), float.Parse(mstr2[1]), 0);
+                    Vector3 pos2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                     mstr2 = item2.scale.Split(',');
-                    Vector3 scale2 = new Vector3(float.Parse(mstr2[0]), float.Parse(mstr2[1]), 0);
+                    Vector3 scale2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                     Transform create = Instantiate(original: lightPoint, parent).GetComponent<Transform>();
                     create.localPosition = pos2;
                     create.localScale = scale2;
@@ -58,12 +59,12 @@ namespace meldario
                         if (item2.id == line.id1)
                         {
                             string[] mstr2 = item2.pos.Split(',');
-                            selPoint1 = new Vector3(float.Parse(mstr2[0]), float.Parse(mstr2[1]), 0);
+                            selPoint1 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                         }
                         else if (item2.id == line.id2)
                         {
                             string[] mstr2 = item2.pos.Split(',');
-                            selPoint2 = new Vector3(float.Parse(mstr2[0]), float.Parse(mstr2[1]), 0);
+                            selPoint2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                         }
                     }
                     Transform create = Instantiate(original: IllustratedLine, parent).GetComponent<Transform>();
@@ -112,7 +113,7 @@ namespace meldario
                 GameObject newPoint = Instantiate(lightPoint, transform);
                 newPoint.transform.localPosition = new Vector3(Random.Range(-10f, 10f), Random.Range(-10f, 10f), 15);
                 pointData.id = (i).ToString();
-                pointData.pos = newPoint.transform.localPosition.x + "," + newPoint.transform.localPosition.y;
+                pointData.pos = newPoint.transform.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + newPoint.transform.localPosition.y.ToString(CultureInfo.InvariantCulture);
                 pointData.scale = "1,1,1";
                 pointDatas.Add(pointData);
             }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Example;
 using meldario;
@@ -33,6 +34,17 @@ namespace Tests
         public string Show() => host.Run("show");
 
         public string Line(string start) => Show().Split('\n').First(l => l.StartsWith(start));
+
+        /// <summary>Runs a step as on a device whose culture writes 1.5 as "1,5".</summary>
+        public static void InCommaCulture(System.Action step)
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberDecimalSeparator = ",";
+            culture.NumberFormat.NumberGroupSeparator = ".";
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try { step(); } finally { CultureInfo.CurrentCulture = before; }
+        }
     }
 
     public class BoardTests
@@ -47,6 +59,9 @@ namespace Tests
             Assert.Equal("bar: 0:[002,001] 1:[003]", game.Line("bar"));
             Assert.StartsWith("finger shows", game.Line("finger"));
             Assert.Same(game.Scene.game.nextLevelAudio, game.Scene.audio.audioSource.lastPlayed);
+            // The level's scale "1.5" reads the same on a device that writes decimals with a comma.
+            Game.InCommaCulture(() => game = new Game().Start());
+            Assert.All(game.Scene.game.GetComponentsInChildren<PointController>(), p => Assert.Equal(Vector3.one * 1.5f, p.transform.localScale));
         }
 
         [Fact]

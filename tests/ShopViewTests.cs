@@ -28,7 +28,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LotteryIsRefusedUnlessTheBalanceIsAboveThePrice()
+        public void LotteryIsRefusedUnlessTheBalanceIsAboveThePriceAndAPackIsLeft()
         {
             var game = new Game(2);
             PlayerPrefs.SetInt("gold", 100);
@@ -36,6 +36,11 @@ namespace Tests
             Assert.Equal(100, PlayerPrefs.GetInt("gold"));
             Assert.Equal("100", game.Scene.priceText.text);
             Assert.Equal(0, PlayerPrefs.GetInt("guanzi"));
+            game = new Game(2);
+            PlayerPrefs.SetInt("gold", 5000);
+            for (int i = 1; i < 12; i++) PlayerPrefs.SetInt("guanzi" + i, 1);
+            game.Start().Run("click GameManager ChoujiangGuanzi", "wait 10");
+            Assert.Equal(5000, PlayerPrefs.GetInt("gold"));
         }
 
         [Fact]
@@ -59,11 +64,15 @@ namespace Tests
         {
             var game = new Game();
             var before = game.Scene.camera.transform.rotation * Vector3.forward;
+            var gamePanel = game.Scene.gameManager.GameUi.localPosition;
+            var illustrationsPanel = game.Scene.gameManager.tujianUI.localPosition;
             game.Run("look 50 0");
             Assert.NotEqual(before, game.Scene.camera.transform.rotation * Vector3.forward);
             game.Run("click GameManager MoveToGame", "wait 1.1");
             Assert.StartsWith("view: game, camera looking (0, -1, 0)", game.Line("view"));
             Assert.Equal(Vector3.one, game.Scene.game.transform.localScale);
+            Assert.Equal(illustrationsPanel, game.Scene.gameManager.GameUi.localPosition);
+            Assert.Equal(gamePanel, game.Scene.gameManager.tujianUI.localPosition);
             Assert.StartsWith("the watch view is not showing", game.Run("look 50 0"));
             game.Run("click GameManager MoveToWatch", "wait 1.1");
             Assert.StartsWith("view: watch", game.Line("view"));
@@ -115,13 +124,18 @@ namespace Tests
             var original = File.ReadAllText(file);
             try
             {
+                // Saved and read on a device that writes decimals with a comma.
                 var game = new Game();
-                game.Scene.illustrate.saveData();
+                Game.InCommaCulture(game.Scene.illustrate.saveData);
                 var saved = new IllustratedData().ReadJson();
                 Assert.Equal(3, saved.Count);
                 Assert.Equal(6, saved[2].pointDatas.Count);
-                game = new Game();
-                Assert.Equal(3, game.Scene.illustrate.transform.children().Count(t => t.GetComponent<LookAtCamera>() != null));
+                var made = game.Scene.illustrate.transform.children().Skip(2).Select(t => new Vector3(t.localPosition.x, t.localPosition.y, 0)).ToList();
+                Game.InCommaCulture(() => game = new Game());
+                var parents = game.Scene.illustrate.transform.children().Where(t => t.GetComponent<LookAtCamera>() != null).ToArray();
+                Assert.Equal(3, parents.Length);
+                Assert.Equal(new Vector3(1.5f, 1.5f, 1), parents[1].localScale);
+                Assert.Equal(made, parents[2].children().Select(t => t.localPosition));
             }
             finally
             {
