@@ -45,7 +45,7 @@ namespace meldario
                     Vector3 pos2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                     mstr2 = item2.scale.Split(',');
                     Vector3 scale2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
-                    Transform create = Instantiate(original: lightPoint, parent).GetComponent<Transform>();
+                    Transform create = Instantiate(lightPoint, parent).GetComponent<Transform>();
                     create.localPosition = pos2;
                     create.localScale = scale2;
                 }
@@ -67,21 +67,20 @@ namespace meldario
                             selPoint2 = new Vector3(float.Parse(mstr2[0], CultureInfo.InvariantCulture), float.Parse(mstr2[1], CultureInfo.InvariantCulture), 0);
                         }
                     }
-                    Transform create = Instantiate(original: IllustratedLine, parent).GetComponent<Transform>();
-                    Vector3 CrossVec = selPoint2 - selPoint1;
+                    Transform create = Instantiate(IllustratedLine, parent).GetComponent<Transform>();
+                    Vector3 direction = selPoint2 - selPoint1;
 
                     // Angle is unsigned, from 0 to 180. Both points have z of 0, so the cross
                     // product lies on z and its dot with right is 0. The sign therefore becomes +1
                     // when the segment points up and -1 otherwise. For example, (0,0) to (1,-1)
                     // gives -45.
-                    float angle = Vector3.Angle(CrossVec, Vector3.right);
-                    float CrossN = Vector3.Dot(Vector3.right, Vector3.Cross(selPoint2, selPoint1)) < 0 ? -1 : 1;
-                    if (CrossVec.y > 0) { }
-                    else
+                    float angle = Vector3.Angle(direction, Vector3.right);
+                    float sign = Vector3.Dot(Vector3.right, Vector3.Cross(selPoint2, selPoint1)) < 0 ? -1 : 1;
+                    if (direction.y <= 0)
                     {
-                        CrossN = Vector3.Dot(Vector3.right, Vector3.Cross(selPoint2, selPoint1)) < 0 ? 1 : -1;
+                        sign = Vector3.Dot(Vector3.right, Vector3.Cross(selPoint2, selPoint1)) < 0 ? 1 : -1;
                     }
-                    angle *= CrossN;
+                    angle *= sign;
 
                     // The line sits at the midpoint and is stretched along local x to the segment
                     // length.
@@ -106,13 +105,13 @@ namespace meldario
             illustratedJson.id = "1";
             illustratedJson.pos = "0,5.5,0";
             illustratedJson.scale = "1,1,1";
-            int random = 6;
-            for (int i = 0; i < random; i++)
+            int pointCount = 6;
+            for (int i = 0; i < pointCount; i++)
             {
                 PointData pointData = new PointData();
                 GameObject newPoint = Instantiate(lightPoint, transform);
                 newPoint.transform.localPosition = new Vector3(Random.Range(-10f, 10f), Random.Range(-10f, 10f), 15);
-                pointData.id = (i).ToString();
+                pointData.id = i.ToString();
                 pointData.pos = newPoint.transform.localPosition.x.ToString(CultureInfo.InvariantCulture) + "," + newPoint.transform.localPosition.y.ToString(CultureInfo.InvariantCulture);
                 pointData.scale = "1,1,1";
                 pointDatas.Add(pointData);
