@@ -29,7 +29,6 @@ namespace meldario
         {
             canLigth = false;
 
-            Color colorFlg = new Color(0,0,0, 1 * Time.fixedDeltaTime);
             // "999" in lineColor1 falls back to lineColor2 when that is non-empty.
             string selColor = lineColor1;
             if (lineColor1 == "999")
@@ -54,13 +53,13 @@ namespace meldario
             Color noLightEnd = new Color(noLigth.color.r
             , noLigth.color.g
             , noLigth.color.b
-            , 00);
+            , 0);
 
-            Color listhStart = new Color(lightImage.color.r
+            Color lightStart = new Color(lightImage.color.r
             , lightImage.color.g
             , lightImage.color.b
             , 0);
-            Color listhEnd = new Color(lightImage.color.r
+            Color lightEnd = new Color(lightImage.color.r
             , lightImage.color.g
             , lightImage.color.b
             , 1);
@@ -73,7 +72,7 @@ namespace meldario
                 if (lineColor1 == lineColor2 || lineColor1 == "999" || lineColor2 == "999")
                 {
                     noLigth.color = Color.Lerp(noLightStart, noLightEnd, timeFlg);
-                    lightImage.color = Color.Lerp(listhStart, listhEnd, timeFlg);
+                    lightImage.color = Color.Lerp(lightStart, lightEnd, timeFlg);
                 }
                 yield return new WaitForFixedUpdate();
             }
@@ -90,7 +89,7 @@ namespace meldario
         {
             canLigth = false;
 
-            Color colorFlg = new Color(0, 0, 0, 1 * Time.fixedDeltaTime);
+            Color colorFlg = new Color(0, 0, 0, Time.fixedDeltaTime);
 
             float timeFlg = 1;
 
