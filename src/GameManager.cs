@@ -147,10 +147,10 @@ namespace meldario
         }
 
         /// <summary>
-        /// Packs 1 to 11 with a zero "guanziN" key can still be won. gold is charged now, and gold2
-        /// is the price shown for the draw after this one. With 11 unowned, gold is 100 and gold2
-        /// is 200. With 5 unowned, gold is 700 and gold2 is 800. With 4 unowned, gold is 800 and
-        /// gold2 is 1100.
+        /// Packs 1 to 11 with a zero "guanziN" key can still be won. price is charged now, and
+        /// nextPrice is the price shown for the draw after this one. With 11 unowned, price is 100
+        /// and nextPrice is 200. With 5 unowned, price is 700 and nextPrice is 800. With 4 unowned,
+        /// price is 800 and nextPrice is 1100.
         /// </summary>
         public void ChoujiangGuanzi()
         {
@@ -163,40 +163,40 @@ namespace meldario
                     value.Add(i);
                 }
             }
-            int gold = 200;
-            int gold2 = gold;
+            int price = 200;
+            int nextPrice = price;
             if (13 - value.Count <= 7)
             {
-                gold = 100 * (12 - value.Count);
+                price = 100 * (12 - value.Count);
             }
             else
             {
-                gold = 700 + ((5 - value.Count) * (5 - value.Count)) * 100;
+                price = 700 + ((5 - value.Count) * (5 - value.Count)) * 100;
             }
             if (13 - value.Count <= 7)
             {
-                gold2 = 100 * (13 - value.Count);
+                nextPrice = 100 * (13 - value.Count);
             }
             else
             {
-                gold2 = 700 + ((6 - value.Count) * (6 - value.Count)) * 100;
+                nextPrice = 700 + ((6 - value.Count) * (6 - value.Count)) * 100;
             }
 
-            Debug.Log(gold);
+            Debug.Log(price);
 
             // The balance must be strictly above the price, and a pack must be left to win. Else it
             // returns without charging.
-            if (value.Count == 0 || PlayerPrefs.GetInt("gold", 0) <= gold)
+            if (value.Count == 0 || PlayerPrefs.GetInt("gold", 0) <= price)
             {
                 return;
             }
             // The mask blocks input until choujiang clears it.
             uiMask.SetActive(true);
-            Debug.Log(gold);
-            useGoldText.text = gold2.ToString();
+            Debug.Log(price);
+            useGoldText.text = nextPrice.ToString();
             StartCoroutine(choujiang(value));
-            youmeng.CoinCost(gold * -1, 0);
-            GetGold(gold * -1);
+            youmeng.CoinCost(price * -1, 0);
+            GetGold(price * -1);
         }
 
         /// <summary>
@@ -215,14 +215,14 @@ namespace meldario
                 guanziButtonControllers[item].selectImage.SetActive(false);
             }
 
-            float waitTimeFlg = 0.5f;
-            int flg = 0;
+            float waitTime = 0.5f;
+            int step = 0;
             foreach (var item in value)
             {
                 guanziButtonControllers[item].selectImage.SetActive(true);
-                yield return new WaitForSeconds(waitTimeFlg);
-                waitTimeFlg += 0.05f;
-                if (flg == randomIndex)
+                yield return new WaitForSeconds(waitTime);
+                waitTime += 0.05f;
+                if (step == randomIndex)
                 {
                     Debug.Log(item);
                     PlayerPrefs.SetInt("guanzi" + item, 1);
@@ -230,7 +230,7 @@ namespace meldario
                     guanziButtonControllers[item].selectImage.SetActive(false);
                     break;
                 }
-                flg++;
+                step++;
                 guanziButtonControllers[item].selectImage.SetActive(false);
             }
             // Turning the shop off and on re-fires OnEnable on scripts under it, so they reread

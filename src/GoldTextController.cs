@@ -8,7 +8,7 @@ namespace meldario
         Text text;
         /// <summary>
         /// Shows the next draw price each time the object is enabled. It uses the same formula as
-        /// gold2 in ChoujiangGuanzi. For example, 12 unowned gives 100.
+        /// nextPrice in ChoujiangGuanzi. For example, 12 unowned gives 100.
         /// </summary>
         private void OnEnable()
         {
@@ -23,16 +23,16 @@ namespace meldario
                     value.Add(i - 1);
                 }
             }
-            int gold = 200;
+            int price = 200;
             if (13 - value.Count <= 7)
             {
-                gold = 100 * (13 - value.Count);
+                price = 100 * (13 - value.Count);
             }
             else
             {
-                gold = 700 + ((6 - value.Count) * (6 - value.Count)) * 100;
+                price = 700 + ((6 - value.Count) * (6 - value.Count)) * 100;
             }
-            text.text = gold.ToString();
+            text.text = price.ToString();
         }
     }
 }

@@ -60,7 +60,7 @@ namespace meldario
             var count = transform.parent.childCount;
             for (int i = 0; i < count; i++)
             {
-                transform.parent.GetChild(i).GetChild(3).gameObject.SetActive(false); ;
+                transform.parent.GetChild(i).GetChild(3).gameObject.SetActive(false);
             }
             nowSelect.SetActive(true);
         }
