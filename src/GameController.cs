@@ -134,7 +134,7 @@ namespace meldario {
 
         public void GetTip() {
             Dictionary<int, List<PointController>> _splitPoint = new Dictionary<int, List<PointController>>();
-            Dictionary<PointController, int> _isConnet = new Dictionary<PointController, int>();
+            Dictionary<PointController, int> _scores = new Dictionary<PointController, int>();
             int returnColorCount = 0;
             int compareCount = 0;
             foreach (var item in pointControlDict) {
@@ -148,16 +148,16 @@ namespace meldario {
                     dictFlg0.Add(item.Value);
                     _splitPoint[hint.Length] = dictFlg0;
 
-                    // Each movable point gets a score in _isConnet: empty is ring size plus one,
+                    // Each movable point gets a score in _scores: empty is ring size plus one,
                     // correct is 0, right ring but wrong turn is 1, wrong ring is ring size. A
                     // larger score marks a point that needs more work.
                     if (item.Value.UiObj == null) {
-                        _isConnet[item.Value] = hint.Length + 1;
+                        _scores[item.Value] = hint.Length + 1;
                     }
                     else {
                         var colors = string.Join(",", item.Value.UiObj.GetComponent<UiDragController>().colors).Split(',');
                         if (string.Join(",", hint) == string.Join(",", colors)) {
-                            _isConnet[item.Value] = 0;
+                            _scores[item.Value] = 0;
                             Debug.Log(item.Key);
                         }
                         else {
@@ -181,32 +181,30 @@ namespace meldario {
                                 }
                             }
                             if (pdFlg) {
-                                _isConnet[item.Value] = 1;
+                                _scores[item.Value] = 1;
                             }
                             else {
-                                _isConnet[item.Value] = hint.Length;
+                                _scores[item.Value] = hint.Length;
                             }
                         }
                     }
                 }
             }
-            returnColorCount = 0;
-            compareCount = 0;
             // Ring sizes are tried from 4 down to 1 and a size only wins on a strictly higher
             // score, so on a tie the larger ring size keeps the hint.
             for (int i = 4; i > 0; i--) {
                 List<PointController> dictFlg0 = null;
                 _splitPoint.TryGetValue(i, out dictFlg0);
                 if (dictFlg0 != null) {
-                    int isQiegeCount = 0;
+                    int sizeScore = 0;
                     if (dictFlg0.Count == 1) {
-                        isQiegeCount = _isConnet[dictFlg0[0]];
+                        sizeScore = _scores[dictFlg0[0]];
                     }
                     else if (dictFlg0.Count > 1) {
                         int maxCount = 0;
-                        foreach (var iten1 in dictFlg0) {
-                            if (_isConnet[iten1] > maxCount) {
-                                maxCount = _isConnet[iten1];
+                        foreach (var item1 in dictFlg0) {
+                            if (_scores[item1] > maxCount) {
+                                maxCount = _scores[item1];
                             }
                         }
                         Debug.Log(maxCount);
@@ -214,10 +212,10 @@ namespace meldario {
                         // For a size shared by several points, the score is the worst single score
                         // times the number of points. For example, 3 points whose worst score is 4
                         // give 12.
-                        isQiegeCount = dictFlg0.Count * maxCount;
+                        sizeScore = dictFlg0.Count * maxCount;
                     }
-                    if (isQiegeCount > compareCount) {
-                        compareCount = isQiegeCount;
+                    if (sizeScore > compareCount) {
+                        compareCount = sizeScore;
                         returnColorCount = i;
                     }
                 }
@@ -233,8 +231,8 @@ namespace meldario {
                 // This keeps the first point with the highest score. If every point of the chosen
                 // size scores 0 it stays null, and the tip code below relies on some point being
                 // left unsolved.
-                if (_max < _isConnet[item1]) {
-                    _max = _isConnet[item1];
+                if (_max < _scores[item1]) {
+                    _max = _scores[item1];
                     _tipPoint = item1;
                 }
             }
@@ -255,7 +253,7 @@ namespace meldario {
             obj2.SetActive(true);
             obj2.layer = 5;
             obj2.transform.localScale = new Vector3(1.1f, 1, 1.1f);
-            var mesh = obj2.gameObject.GetComponentsInChildren<CricularMesh>();
+            var mesh = obj2.GetComponentsInChildren<CricularMesh>();
             var cs = _tipPoint.colors.Split(',');
             // This assumes the copied circle has at least as many CricularMesh children as the
             // point has colors.
@@ -430,9 +428,9 @@ namespace meldario {
                 Destroy(uiParent.GetChild(i).gameObject);
             }
             foreach (var uiColor in data[PlayerPrefs.GetInt("levelIndex", 0)].colors) {
-                var uiTest = uiColor.Split(',');
+                var ringColors = uiColor.Split(',');
                 bool haveNull = false;
-                foreach (var item in uiTest) {
+                foreach (var item in ringColors) {
                     if (item == "999") {
                         haveNull = true;
                         break;
@@ -441,22 +439,22 @@ namespace meldario {
                 if (haveNull) {
                     // A ring with an empty slot is turned until "999" comes first. This loop ends
                     // only because haveNull guarantees a "999" exists.
-                    while (uiTest[0] != "999") {
-                        string flg = uiTest[0];
-                        for (int i = 0; i < uiTest.Length; i++) {
-                            if (i == uiTest.Length - 1) {
-                                uiTest[i] = flg;
+                    while (ringColors[0] != "999") {
+                        string flg = ringColors[0];
+                        for (int i = 0; i < ringColors.Length; i++) {
+                            if (i == ringColors.Length - 1) {
+                                ringColors[i] = flg;
                             }
                             else {
-                                uiTest[i] = uiTest[i + 1];
+                                ringColors[i] = ringColors[i + 1];
                             }
                         }
                     }
                 }
                 // The button prefab is picked by ring size: uiPrefab[0] for 1 color up to the
                 // largest size in the list.
-                var ui = Instantiate(uiPrefab[uiTest.Length - 1], uiParent).GetComponent<UiDragController>();
-                ui.setColor(uiTest);
+                var ui = Instantiate(uiPrefab[ringColors.Length - 1], uiParent).GetComponent<UiDragController>();
+                ui.setColor(ringColors);
                 ui.controller = this;
             }
         }
@@ -468,14 +466,14 @@ namespace meldario {
             int width = int.Parse(levelJson.xCount);
             int length = int.Parse(levelJson.yCount);
             float scaleSize = float.Parse(levelJson.scale, CultureInfo.InvariantCulture);
-            int flgInt = PlayerPrefs.GetInt("guanzi", 0);
+            int guanzi = PlayerPrefs.GetInt("guanzi", 0);
             foreach (var item in backGroundMask) {
                 item.SetActive(false);
             }
             // Background masks start at guanzi 5: guanzi 5 shows mask 0, guanzi 6 shows mask 1.
             // Lower values show none.
-            if (flgInt >= 5) {
-                backGroundMask[flgInt - 5].SetActive(true);
+            if (guanzi >= 5) {
+                backGroundMask[guanzi - 5].SetActive(true);
             }
             Transform flgTran = new GameObject().GetComponent<Transform>();
             flgTran.parent = transform;
@@ -513,10 +511,8 @@ namespace meldario {
                 lineDict[item.ids] = new List<LineController>();
                 var itemIds = item.ids.Split(',');
                 for (int i = 0; i < itemIds.Length - 1; i++) {
-                    var posFlg1 = Vector3.zero;
-                    var posFlg2 = Vector3.zero;
-                    posFlg1 = pointTranDict[itemIds[i]].localPosition;
-                    posFlg2 = pointTranDict[itemIds[i + 1]].localPosition;
+                    var posFlg1 = pointTranDict[itemIds[i]].localPosition;
+                    var posFlg2 = pointTranDict[itemIds[i + 1]].localPosition;
                     var lineFlg = Instantiate(linePrefab, flgTran).GetComponent<Transform>();
                     Vector3 lookPos = posFlg2 - posFlg1;
 
@@ -610,29 +606,29 @@ namespace meldario {
             #region 切换皮肤
             int huanfu = PlayerPrefs.GetInt("huan", 0);
             foreach (var uiColor in levelJson.colors) {
-                var uiTest = uiColor.Split(',');
+                var ringColors = uiColor.Split(',');
                 bool haveNull = false;
-                foreach (var item in uiTest) {
+                foreach (var item in ringColors) {
                     if (item == "999") {
                         haveNull = true;
                         break;
                     }
                 }
                 if (haveNull) {
-                    while (uiTest[0] != "999") {
-                        string flg = uiTest[0];
-                        for (int i = 0; i < uiTest.Length; i++) {
-                            if (i == uiTest.Length - 1) {
-                                uiTest[i] = flg;
+                    while (ringColors[0] != "999") {
+                        string flg = ringColors[0];
+                        for (int i = 0; i < ringColors.Length; i++) {
+                            if (i == ringColors.Length - 1) {
+                                ringColors[i] = flg;
                             }
                             else {
-                                uiTest[i] = uiTest[i + 1];
+                                ringColors[i] = ringColors[i + 1];
                             }
                         }
                     }
                 }
-                var ui = Instantiate(uiPrefab[uiTest.Length - 1], uiParent).GetComponent<UiDragController>();
-                ui.setColor(uiTest);
+                var ui = Instantiate(uiPrefab[ringColors.Length - 1], uiParent).GetComponent<UiDragController>();
+                ui.setColor(ringColors);
                 ui.controller = this;
                 // huanfu indexes both sprite lists, so touRenders and shoubingRenders must each
                 // hold an entry for every skin index. A null handle sprite leaves the handle image
@@ -711,9 +707,9 @@ namespace meldario {
                 pointcon.UiObj.transform.SetSiblingIndex(thisInded - 1);
             }
             else if (pointcon.UiObj != null && uiDrag.pointCon != null) {
-                UiDragController aa = pointcon.UiObj.GetComponent<UiDragController>();
+                UiDragController targetRing = pointcon.UiObj.GetComponent<UiDragController>();
                 PointController conFlg = uiDrag.pointCon;
-                if (aa.colors.Length == meshDict[conFlg.pointId].Count) {
+                if (targetRing.colors.Length == meshDict[conFlg.pointId].Count) {
                     List<string> strings = new List<string>();
                     foreach (var item in lineDict) {
                         // A link is found by its key containing the point id text, then narrowed
@@ -722,25 +718,25 @@ namespace meldario {
                             strings.Add(item.Key);
                         }
                     }
-                    conFlg.UiObj = aa.gameObject;
+                    conFlg.UiObj = targetRing.gameObject;
                     conFlg.changeStatus(1);
-                    aa.pointCon = conFlg;
-                    aa.gameObject.SetActive(false);
+                    targetRing.pointCon = conFlg;
+                    targetRing.gameObject.SetActive(false);
                     for (int i = 0; i < meshDict[conFlg.pointId].Count; i++) {
                         meshDict[conFlg.pointId][i].activeChange(true);
-                        meshDict[conFlg.pointId][i].setColor(aa.colors[i]);
+                        meshDict[conFlg.pointId][i].setColor(targetRing.colors[i]);
                         string flgGuan = pointToPointDict[conFlg.pointId][i];
-                        foreach (var io in strings) {
-                            if (io.Contains(conFlg.pointId) && io.Contains(flgGuan)) {
-                                foreach (var item in lineDict[io]) {
+                        foreach (var lineId in strings) {
+                            if (lineId.Contains(conFlg.pointId) && lineId.Contains(flgGuan)) {
+                                foreach (var item in lineDict[lineId]) {
                                     if (item.pointId1 == conFlg.pointId) {
-                                        item.lineColor1 = aa.colors[i];
+                                        item.lineColor1 = targetRing.colors[i];
                                     }
                                     else {
-                                        item.lineColor2 = aa.colors[i];
+                                        item.lineColor2 = targetRing.colors[i];
                                     }
                                 }
-                                LineComplite(io);
+                                LineComplite(lineId);
                                 break;
                             }
                         }
@@ -767,9 +763,9 @@ namespace meldario {
                     meshDict[pointcon.pointId][i].activeChange(true);
                     meshDict[pointcon.pointId][i].setColor(uiDrag.colors[i]);
                     string flgGuan = pointToPointDict[pointcon.pointId][i];
-                    foreach (var io in strings) {
-                        if (io.Contains(pointcon.pointId) && io.Contains(flgGuan)) {
-                            foreach (var item in lineDict[io]) {
+                    foreach (var lineId in strings) {
+                        if (lineId.Contains(pointcon.pointId) && lineId.Contains(flgGuan)) {
+                            foreach (var item in lineDict[lineId]) {
                                 if (item.pointId1 == pointcon.pointId) {
                                     item.lineColor1 = uiDrag.colors[i];
                                 }
@@ -777,7 +773,7 @@ namespace meldario {
                                     item.lineColor2 = uiDrag.colors[i];
                                 }
                             }
-                            LineComplite(io);
+                            LineComplite(lineId);
                             break;
                         }
                     }
@@ -800,9 +796,9 @@ namespace meldario {
                     meshDict[uiDrag.pointCon.pointId][i].activeChange(true);
                     meshDict[uiDrag.pointCon.pointId][i].setColor(uiDrag.colors[i]);
                     string flgGuan = pointToPointDict[uiDrag.pointCon.pointId][i];
-                    foreach (var io in strings) {
-                        if (io.Contains(uiDrag.pointCon.pointId) && io.Contains(flgGuan)) {
-                            foreach (var item in lineDict[io]) {
+                    foreach (var lineId in strings) {
+                        if (lineId.Contains(uiDrag.pointCon.pointId) && lineId.Contains(flgGuan)) {
+                            foreach (var item in lineDict[lineId]) {
                                 if (item.pointId1 == uiDrag.pointCon.pointId) {
                                     item.lineColor1 = uiDrag.colors[i];
                                 }
@@ -810,7 +806,7 @@ namespace meldario {
                                     item.lineColor2 = uiDrag.colors[i];
                                 }
                             }
-                            LineComplite(io);
+                            LineComplite(lineId);
                             break;
                         }
                     }
@@ -882,26 +878,26 @@ namespace meldario {
             }
             // The level is won only when every segment of every link is matched; any end that is
             // null or empty blocks the win.
-            bool g = true;
+            bool allMatched = true;
             foreach (var item in lineDict) {
                 foreach (var it in item.Value) {
                     if (it.lineColor1 == null || it.lineColor2 == null || it.lineColor1 == "" || it.lineColor2 == "") {
-                        g = false;
+                        allMatched = false;
                         break;
                     }
                     if (it.lineColor1 != it.lineColor2 && it.lineColor1 != "999" && it.lineColor2 != "999") {
-                        g = false;
+                        allMatched = false;
                         break;
                     }
                 }
-                if (!g) {
+                if (!allMatched) {
                     break;
                 }
             }
 
             // A placement checks every link it touches, so the win is counted only while the
             // complete panel is not yet showing.
-            if (g && !completeController.gameObject.activeSelf) {
+            if (allMatched && !completeController.gameObject.activeSelf) {
                 // The level index moves forward and wraps to 0 after the last level. Analytics get
                 // the finished index first and then the new one.
                 int _levelIndex = PlayerPrefs.GetInt("levelIndex", 0) + 1;
@@ -966,9 +962,9 @@ namespace meldario {
                     meshDict[value.pointId][i].activeChange(true);
                     meshDict[value.pointId][i].setColor(strings[i]);
                     string flgGuan = pointToPointDict[value.pointId][i];
-                    foreach (var io in strings1) {
-                        if (io.Contains(value.pointId) && io.Contains(flgGuan)) {
-                            foreach (var item in lineDict[io]) {
+                    foreach (var lineId in strings1) {
+                        if (lineId.Contains(value.pointId) && lineId.Contains(flgGuan)) {
+                            foreach (var item in lineDict[lineId]) {
                                 if (item.pointId1 == value.pointId) {
                                     item.lineColor1 = strings[i];
                                 }
@@ -976,7 +972,7 @@ namespace meldario {
                                     item.lineColor2 = strings[i];
                                 }
                             }
-                            LineComplite(io);
+                            LineComplite(lineId);
                             break;
                         }
                     }
