@@ -906,7 +906,7 @@ namespace meldario {
                     _levelIndex = 0;
                 }
                 PlayerPrefs.SetInt("levelIndex", _levelIndex);
-                youmeng.GameComplete((_levelIndex).ToString());
+                youmeng.GameComplete(_levelIndex.ToString());
                 if (nowLevelIndex == 0 || nowLevelIndex == 1) {
                     jiaocheng.StopLevel();
                 }
